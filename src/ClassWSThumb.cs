@@ -73,8 +73,8 @@ namespace GetWebSiteThumb
 
             private bool CheckComplete(WebBrowser __WebBrowser, DateTime StartTime)
             {
-                // wait till it complete. unless ready status is uninitialized.
-                if (__WebBrowser.ReadyState == WebBrowserReadyState.Uninitialized)
+                // wait till it complete, unless WaitTime runs out first.
+                if (__WebBrowser.ReadyState != WebBrowserReadyState.Complete)
                 {
                     //check for time out
                     if ((System.DateTime.Now - StartTime).TotalSeconds > __WaitTime)
@@ -150,8 +150,8 @@ namespace GetWebSiteThumb
         }
 
         /// <summary>
-        /// WaitTime is in seconds and bounds only the uninitialized phase; runs synchronously on a
-        /// new STA thread.
+        /// WaitTime is in seconds and bounds the wait for the page to complete; runs synchronously
+        /// on a new STA thread.
         /// </summary>
         public static Bitmap GetWebSiteThumbnail(string Url, int BrowserWidth, int BrowserHeight, int ThumbnailWidth, int ThumbnailHeight, int WaitTime)
         {

@@ -1,6 +1,10 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace GetWebSiteThumb.Tests
@@ -8,10 +12,23 @@ namespace GetWebSiteThumb.Tests
     public class ClassWSThumbTests
     {
         [Fact]
-        public void PageThatNeverLoadsGivesNull()
+        public async Task PageThatNeverLoadsGivesNull()
         {
             string missing = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".html");
             Assert.Null(ClassWSThumb.GetWebSiteThumbnail(new Uri(missing).AbsoluteUri, 400, 300, 200, 150, 2));
+
+            // A server that sends the start of a page and then stalls leaves it loading.
+            TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port + "/";
+            Task<Bitmap> stalled = Task.Run(() => ClassWSThumb.GetWebSiteThumbnail(url, 400, 300, 200, 150, 2));
+            using (Socket client = server.AcceptSocket())
+            {
+                client.Send(Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: 100\r\n\r\n<html>"));
+                Assert.Same(stalled, await Task.WhenAny(stalled, Task.Delay(30000)));
+            }
+            server.Stop();
+            Assert.Null(await stalled);
         }
 
         [Fact]

@@ -3,8 +3,10 @@
 // BackgroundImage, which is what Mono's Control.DrawToBitmap captures.
 using System;
 using System.Drawing;
+using System.IO;
 using System.Net;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Windows.Forms;
 using Mono.WebBrowser;
 using Mono.WebBrowser.DOM;
@@ -42,26 +44,33 @@ namespace Mono.WebKit
 
         public void Go(string url)
         {
-            string html;
-            try
+            // Read on a thread of its own, as a browser does; the events are queued onto the
+            // control's thread: LoadStarted once the response has begun, the rest once it is whole.
+            new Thread(delegate()
             {
-                html = new WebClient().DownloadString(url);
-            }
-            catch (System.Exception)
-            {
-                // Nothing is raised: the control stays Uninitialized until its caller gives up.
-                return;
-            }
-            html = Regex.Replace(html, @"<(script|style)\b.*?</\1\s*>", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase);
-            __Text = WebUtility.HtmlDecode(Regex.Replace(Regex.Replace(html, "<[^>]*>", " "), @"\s+", " ")).Trim();
-            Resize(__Width, __Height);
-            // Queued, so that the events come after Navigate has returned to its caller.
-            __Control.BeginInvoke((MethodInvoker)delegate
-            {
-                LoadStarted?.Invoke(this, new LoadStartedEventArgs(url, null));
-                LoadCommited?.Invoke(this, new LoadCommitedEventArgs(url));
-                LoadFinished?.Invoke(this, new LoadFinishedEventArgs(url));
-            });
+                try
+                {
+                    WebResponse response = WebRequest.Create(url).GetResponse();
+                    __Control.BeginInvoke((MethodInvoker)delegate
+                    {
+                        LoadStarted?.Invoke(this, new LoadStartedEventArgs(url, null));
+                    });
+                    string html = new StreamReader(response.GetResponseStream()).ReadToEnd();
+                    html = Regex.Replace(html, @"<(script|style)\b.*?</\1\s*>", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+                    string text = WebUtility.HtmlDecode(Regex.Replace(Regex.Replace(html, "<[^>]*>", " "), @"\s+", " ")).Trim();
+                    __Control.BeginInvoke((MethodInvoker)delegate
+                    {
+                        __Text = text;
+                        Resize(__Width, __Height);
+                        LoadCommited?.Invoke(this, new LoadCommitedEventArgs(url));
+                        LoadFinished?.Invoke(this, new LoadFinishedEventArgs(url));
+                    });
+                }
+                catch (System.Exception)
+                {
+                    // Nothing more is raised: the control stays where it is until its caller gives up.
+                }
+            }) { IsBackground = true }.Start();
         }
 
         public INavigation Navigation { get { return this; } }
