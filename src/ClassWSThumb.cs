@@ -59,7 +59,7 @@ namespace GetWebSiteThumb
                 WebBrowser __WebBrowser = new WebBrowser();
                 __WebBrowser.ScrollBarsEnabled = false;
                 __WebBrowser.Navigate(__Url);
-                __WebBrowser.ScriptErrorsSuppressed = false;
+                __WebBrowser.ScriptErrorsSuppressed = true;
                 __WebBrowser.DocumentCompleted += new WebBrowserDocumentCompletedEventHandler(WebBrowser_DocumentCompleted);
                 DateTime StartTime = System.DateTime.Now;
                 // The control only navigates and raises DocumentCompleted while messages are
