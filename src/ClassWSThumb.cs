@@ -69,6 +69,7 @@ namespace GetWebSiteThumb
                 {
                     Application.DoEvents();
                 }
+                __WebBrowser.Dispose();
             }
 
             private bool CheckComplete(WebBrowser __WebBrowser, DateTime StartTime)
@@ -104,8 +105,10 @@ namespace GetWebSiteThumb
                 // A zero thumbnail width or height means keep the full browser-size capture.
                 if (__ThumbnailHeight != 0 && __ThumbnailWidth != 0)
                 {
+                    Bitmap __Full = __Bitmap;
                     __Bitmap = (Bitmap)__Bitmap.GetThumbnailImage(__ThumbnailWidth, __ThumbnailHeight,
                         null, System.IntPtr.Zero);
+                    __Full.Dispose();
                 }
 
                 System.IO.MemoryStream __Stream = new System.IO.MemoryStream();
@@ -119,6 +122,7 @@ namespace GetWebSiteThumb
                     IHTMLElement body = Doc.body;
                     IHTMLElementRender2 render = (IHTMLElementRender2)body;
                     Rectangle rectdest = new Rectangle(0, 0, __WebBrowser.Bounds.Width, __WebBrowser.Bounds.Height);
+                    __Bitmap.Dispose();
                     __Bitmap = new Bitmap(__WebBrowser.Bounds.Width, __WebBrowser.Bounds.Height);
                     __WebBrowser.DrawToBitmap(__Bitmap, rectdest);
                     Graphics g = Graphics.FromImage(__Bitmap);
@@ -130,8 +134,10 @@ namespace GetWebSiteThumb
                     g.Dispose();
                     if (__ThumbnailHeight != 0 && __ThumbnailWidth != 0)
                     {
+                        Bitmap __Full = __Bitmap;
                         __Bitmap = (Bitmap)__Bitmap.GetThumbnailImage(__ThumbnailWidth, __ThumbnailHeight,
                             null, System.IntPtr.Zero);
+                        __Full.Dispose();
                     }
                 }
                 __Stream.Dispose();
@@ -145,6 +151,8 @@ namespace GetWebSiteThumb
                 Bitmap EmptyBitmap = new Bitmap(__Bitmap.Width, __Bitmap.Height);
                 MemoryStream __MemStream = new MemoryStream();
                 EmptyBitmap.Save(__MemStream, System.Drawing.Imaging.ImageFormat.Jpeg);
+                EmptyBitmap.Dispose();
+                __MemStream.Dispose();
                 return __MemStream.ToArray().Length;
             }
         }
