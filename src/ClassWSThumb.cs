@@ -41,8 +41,7 @@ namespace GetWebSiteThumb
 
             public Bitmap GetWSThumb()
             {
-                System.Threading.ThreadStart ts = new System.Threading.ThreadStart(_GenerateWSThumb);
-                System.Threading.Thread th = new System.Threading.Thread(ts);
+                System.Threading.Thread th = new System.Threading.Thread(_GenerateWSThumb);
                 // WebBrowser is an ActiveX control and needs a single-threaded apartment; on an
                 // MTA thread it cannot be created.
                 th.SetApartmentState(System.Threading.ApartmentState.STA);
