@@ -92,8 +92,7 @@ namespace GetWebSiteThumb
 
             private void WebBrowser_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
             {
-                WebBrowser __WebBrowser;
-                __WebBrowser = (WebBrowser)sender;
+                WebBrowser __WebBrowser = (WebBrowser)sender;
                 // Size must be set before the bitmap is made, since the bitmap takes its
                 // dimensions from Bounds.
                 __WebBrowser.ClientSize = new Size(__BrowserWidth, __BrowserHeight);
