@@ -13,7 +13,7 @@ namespace GetWebSiteThumb
         private class WSThumb
         {
             [Guid("3050F669-98B5-11CF-BB82-00AA00BDCE0B"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-            public interface IHTMLElementRender2
+            public interface IHTMLElementRender
             {
                 void DrawToDC(IntPtr hdc);
                 void SetDocumentPrinter(
@@ -115,10 +115,10 @@ namespace GetWebSiteThumb
                 if (__Stream.ToArray().Length <= GetMinGraphSize())
                 {
                     // Fallback: the body element draws itself straight into the bitmap's device
-                    // context through IHTMLElementRender2.
+                    // context through IHTMLElementRender.
                     IHTMLDocument2 Doc = (IHTMLDocument2)__WebBrowser.Document.DomDocument;
                     IHTMLElement body = Doc.body;
-                    IHTMLElementRender2 render = (IHTMLElementRender2)body;
+                    IHTMLElementRender render = (IHTMLElementRender)body;
                     Rectangle rectdest = new Rectangle(0, 0, __WebBrowser.Bounds.Width, __WebBrowser.Bounds.Height);
                     __Bitmap.Dispose();
                     __Bitmap = new Bitmap(__WebBrowser.Bounds.Width, __WebBrowser.Bounds.Height);
